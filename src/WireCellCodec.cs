@@ -34,7 +34,7 @@ public static class WireCellCodec
         switch (cell.WireType)
         {
             case LorrovexWireType.Int32:
-                wire.I64 = (long)cell.GetInt32();
+                wire.I64 = cell.GetInt32();
                 break;
             case LorrovexWireType.Utf8String:
                 wire.Utf8String = cell.GetUtf8String();
